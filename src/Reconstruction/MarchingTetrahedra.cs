@@ -1,6 +1,6 @@
 using Ghostfield.Core.Appearance;using Ghostfield.Core.Geometry;using Ghostfield.Core.Sampling;using System.Threading;
 namespace Ghostfield.Core.Reconstruction;
-public sealed class TriangleMesh{public List<Vec3> Vertices{get;}=[];public List<(int,int,int)> Faces{get;}=[];public List<FieldColor> Colors{get;}=[];}
+public sealed class TriangleMesh{public List<Vec3> Vertices{get;}=[];public List<(int A,int B,int C)> Faces{get;}=[];public List<FieldColor> Colors{get;}=[];}
 public static class MarchingTetrahedra
 {
     public static TriangleMesh Extract(SampleGrid grid, CancellationToken cancellation = default)

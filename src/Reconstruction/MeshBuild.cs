@@ -1,4 +1,4 @@
-using Ghostfield.Core.Fields;using Ghostfield.Core.Sampling;using System.Diagnostics;using System.Text;using System.Threading;
+using Ghostfield.Core.Appearance;using Ghostfield.Core.Fields;using Ghostfield.Core.Sampling;using System.Diagnostics;using System.Text;using System.Threading;
 namespace Ghostfield.Core.Reconstruction;
 public sealed record MeshBuildResult(TriangleMesh? Mesh,string Report,string? Error=null,bool Canceled=false);
 public static class MeshBuild
