@@ -145,6 +145,12 @@ public class FieldTests
             Assert.Equal(radial.Evaluate(p), radial.Evaluate(new Vec3(p.X * Math.Cos(angle) - p.Y * Math.Sin(angle), p.X * Math.Sin(angle) + p.Y * Math.Cos(angle), p.Z)), 9);
         }
         Assert.True(mirror.Evaluate(Vec3.Zero) < 0);
+        var grid = Enumerable.Range(-48, 97).SelectMany(x => Enumerable.Range(-56, 113).Select(y => new Vec3(x * 0.25, y * 0.25, 0))).ToArray();
+        double[] InsideX(int seed, BlotSymmetry symmetry) { var blot = new RorschachField(seed, 1, symmetry: symmetry, fray: 0); return grid.Where(p => blot.Evaluate(p) < 0).Select(p => p.X).ToArray(); }
+        Assert.All(Enumerable.Range(0, 8), seed => Assert.Contains(InsideX(seed, BlotSymmetry.Mirror), x => x > 3));
+        var none = Enumerable.Range(0, 8).SelectMany(seed => InsideX(seed, BlotSymmetry.None)).ToArray();
+        Assert.Contains(none, x => x < -3);
+        Assert.Contains(none, x => x > 3);
     }
 
     [Fact]
