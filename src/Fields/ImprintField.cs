@@ -100,9 +100,9 @@ public sealed class ImprintField : IField3d
     {
         // Skips subtrees whose box is farther than the best squared distance found so far.
         if (BoxDistance(n.Box, p) > best) return;
-        if (n.Faces is { } node)
+        if (n.Faces is { } ids)
         {
-            foreach (var index in node)
+            foreach (var index in ids)
             {
                 var f = faces[index];
                 var d = p - Closest(p, vertices[f.A], vertices[f.B], vertices[f.C]);
@@ -127,8 +127,8 @@ public sealed class ImprintField : IField3d
             min = Math.Max(min, Math.Min(a, b)); max = Math.Min(max, Math.Max(a, b));
         }
         if (min > max) return;
-        if (n.Faces is not { } node) { Intersections(n.Left!, p, d, hits); Intersections(n.Right!, p, d, hits); return; }
-        foreach (var index in node)
+        if (n.Faces is not { } ids) { Intersections(n.Left!, p, d, hits); Intersections(n.Right!, p, d, hits); return; }
+        foreach (var index in ids)
         {
             var f = faces[index];
             var a = vertices[f.A]; var e1 = vertices[f.B] - a; var e2 = vertices[f.C] - a;

@@ -29,12 +29,12 @@ public static class MeshValidation
             if((v&1023)==0)cancellation.ThrowIfCancellationRequested();
             // Links the opposite edges around v; a manifold vertex's link must form one single
             // cycle.
-            var liked=new Dictionary<int,List<int>>();foreach(var (a,b) in neighbors[v]){if(!liked.TryGetValue(a,out var n))liked[a]=n=[];if(!liked.TryGetValue(b,out var m))liked[b]=m=[];n.Add(b);m.Add(a);}
-            if(liked.Count==0||liked.Values.Any(n=>n.Count!=2)){reason="Unused or non-manifold vertex.";return false;}
+            var link=new Dictionary<int,List<int>>();foreach(var (a,b) in neighbors[v]){if(!link.TryGetValue(a,out var n))link[a]=n=[];if(!link.TryGetValue(b,out var m))link[b]=m=[];n.Add(b);m.Add(a);}
+            if(link.Count==0||link.Values.Any(n=>n.Count!=2)){reason="Unused or non-manifold vertex.";return false;}
             // A flood fill over the link detects two fans touching at one vertex, which still
             // gives each neighbour exactly two links.
-            var seen=new HashSet<int>();var stack=new Stack<int>();stack.Push(liked.Keys.First());while(stack.TryPop(out int current))if(seen.Add(current))foreach(int n in liked[current])stack.Push(n);
-            if(seen.Count!=liked.Count){reason="Pinched non-manifold vertex. Increase Detail or use Marching Tetrahedra.";return false;}
+            var seen=new HashSet<int>();var stack=new Stack<int>();stack.Push(link.Keys.First());while(stack.TryPop(out int current))if(seen.Add(current))foreach(int n in link[current])stack.Push(n);
+            if(seen.Count!=link.Count){reason="Pinched non-manifold vertex. Increase Detail or use Marching Tetrahedra.";return false;}
         }
         return true;
     }
