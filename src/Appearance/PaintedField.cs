@@ -26,10 +26,8 @@ public sealed class PaintedField : IField3d, IColoredField, IMaterialField
     public FieldColor ColorAt(Vec3 point) => Color;
     public FieldMaterial MaterialAt(Vec3 point)
     {
-        var material = MaterialAppearance.At(Source, point);
         // Keeps the source's roughness, metallic and opacity and replaces only the colour, so
         // painting a material field recolours it without flattening it.
-        material = material with { Color = Color };
-        return material;
+        return MaterialAppearance.At(Source, point) with { Color = Color };
     }
 }

@@ -6,7 +6,7 @@ namespace Ghostfield.Core.Operations;
 /// <summary>
 /// Base for fields that keep the source's bounds and appearance unless a subclass overrides them.
 /// </summary>
-public abstract class AppearanceField:IField3d,Ghostfield.Core.Appearance.IColoredField,Ghostfield.Core.Appearance.IMaterialField{
+public abstract class AppearanceField:IField3d,IColoredField,IMaterialField{
 protected readonly IField3d Source;
 
 protected AppearanceField(IField3d source)=>Source=source??throw new ArgumentNullException(nameof(source));
