@@ -1,7 +1,7 @@
 using Ghostfield.Core.Geometry;using Ghostfield.Core.Reconstruction;
 namespace Ghostfield.Core.Fields;
 /// <summary>Double-sided signed sheet generated from an imported triangle surface.</summary>
-public sealed class SheetField:IField3d{private readonly ImprintField surface;/// <summary>Explicit full sheet thickness supplied by the user.</summary>
+public sealed class SheetField:IField3d{private readonly ImprintField surface;
 /// <summary>
 /// Thickness is the full width; the surface is offset by half of it on each side.
 /// </summary>
